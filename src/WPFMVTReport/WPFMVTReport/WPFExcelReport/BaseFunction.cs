@@ -45,7 +45,7 @@ namespace WPFExcelReport
 
         public string GetDate(object sender)
         {
-            return ((DatePicker)sender).SelectedDate.Value.ToString("yyyyMMdd");
+            return ((DatePicker)sender).SelectedDate?.ToString("yyyyMMdd") ?? "";
         }
     }
 }
