@@ -175,7 +175,7 @@ namespace WPFExcelReport
             }
         }
 
-        private void txtART_KeyUp(object sender, KeyEventArgs e)
+        private void txtFilter_KeyUp(object sender, KeyEventArgs e)
         {
             if (e.Key != Key.Return)
                 return;
