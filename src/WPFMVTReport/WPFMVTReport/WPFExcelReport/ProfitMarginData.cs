@@ -19,20 +19,20 @@ namespace WPFExcelReport
         }
 
 
-        public DataSet GetProfitRows(DataRow dwABPOS)
+        public DataSet GetProfitRows(DataRow dwUI)
         {
             DataSet Query = new DataSet();
             DataSet dscalc = new DataSet();
             string tableName = "EKVKVR";
-            string PI = dwABPOS["PI"].ToString().Trim();
+            string PI = dwUI["PI"].ToString().Trim();
 
           
-            string INVOICE = dwABPOS["INVOICE"].ToString().Trim();
+            string INVOICE = dwUI["INVOICE"].ToString().Trim();
            
-            string KUNDNR = dwABPOS["KUNDNR"].ToString().Trim();
-            string STATUS = dwABPOS["STATUS"].ToString().Trim();            
-            string FROMDATE = dwABPOS["FROMDATE"].ToString().Trim();
-            string ENDDATE = dwABPOS["ENDDATE"].ToString().Trim();
+            string KUNDNR = dwUI["KUNDNR"].ToString().Trim();
+            string STATUS = dwUI["STATUS"].ToString().Trim();            
+            string FROMDATE = dwUI["FROMDATE"].ToString().Trim();
+            string ENDDATE = dwUI["ENDDATE"].ToString().Trim();
 
 
             try
