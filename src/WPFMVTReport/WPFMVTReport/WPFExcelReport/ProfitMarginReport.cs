@@ -50,15 +50,15 @@ namespace WPFExcelReport
             columns.Add("COMMISSION"); columns.Add("PROFITS");
         }
 
-        public void FillInExcelData(ArrayList columns, DataSet setSoruce, int xStart = 2, int  yStart = 1)
+        public void FillInExcelData(ArrayList columns, DataSet setSource, int xStart = 2, int  yStart = 1)
         {           
             try
             {                
                 int intX = xStart;
                 int intY = yStart;
-                decimal decQds = new decimal(0);
+                decimal decProfits = new decimal(0);
                 
-                System.Data.DataTable dtDetail = setSoruce.Tables["EKVKVR"];
+                System.Data.DataTable dtDetail = setSource.Tables["EKVKVR"];
 
                 foreach (DataRow rowDetail in dtDetail.Rows)
                 {
@@ -69,9 +69,9 @@ namespace WPFExcelReport
                         intY += 1;
                     }                    
 
-                    decQds =System.Convert.ToDecimal(rowDetail["PROFITS"].ToString().Trim());
+                    decProfits =System.Convert.ToDecimal(rowDetail["PROFITS"].ToString().Trim());
 
-                    if (decQds < 0)
+                    if (decProfits < 0)
                     {
                         exAgent.WorkSheet.Rows[intX,Missing.Value].Font.Color = 999900;
                     }
