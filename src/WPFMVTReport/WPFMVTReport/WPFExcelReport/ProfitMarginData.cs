@@ -38,7 +38,7 @@ namespace WPFExcelReport
             try
             {
                 orlReadCommand = OracleDB.CreateCommand();
-                orlReadCommand.CommandText = "" +
+                orlReadCommand.CommandText =
 "SELECT A.EKPNEUD,D.VRPRENR,G.VVTLIEFSCH,C.VKPAUFKRS,C.VKPAUFLFD,"+
                 "\n" + "C.VKPAUFPOS,A.EKPAUFPOS,C.VKPNEUBEN, "+
                 "\n" + "C.VKPAUFKRS||'-'||TO_NUMBER(C.VKPAUFLFD)||'-'||TRIM(E.KDKUNDNA) AS PI,"+
@@ -47,7 +47,7 @@ namespace WPFExcelReport
                 "\n" + "C.VKPKURS*0.0001 AS RATE,C.VKPPREIS*0.001 AS SOPRICE, "+
                 "ROUND((C.VKPPREIS*0.001)/(C.vkpprehfkt*0.000001),2) as SOMTRPRICE, " +
                 "\n" + "A.EKPPRME*0.001 AS POPRICE, "+
-                "\n" + "ROUND((A.EKPPRME*0.001)/(A.EKPPREHFKT*0.000001),2) AS POMTRPRICE, "+"" +
+                "\n" + "ROUND((A.EKPPRME*0.001)/(A.EKPPREHFKT*0.000001),2) AS POMTRPRICE, " +
 
                 "\n" + "DECODE(SUBSTR(C.VKPART,1,2),'EM',"+
               "\n" + "ROUND((ROUND((C.VKPPREIS * 0.001) / (C.vkpprehfkt * 0.000001), 2) " +
@@ -56,7 +56,7 @@ namespace WPFExcelReport
                 "\n" + "+0.5+ROUND((A.EKPPRME * 0.001) / (A.EKPPREHFKT * 0.000001), 2),2), "+
                 "\n" + "ROUND((ROUND((C.VKPPREIS * 0.001) / (C.vkpprehfkt * 0.000001), 2) "+
                 "\n" + "- ROUND((A.EKPPRME * 0.001) / (A.EKPPREHFKT * 0.000001), 2))*0.2 "+
-                "\n" + "+0.3+ROUND((A.EKPPRME * 0.001) / (A.EKPPREHFKT * 0.000001), 2),2)) AS QDMTRPRICE, "+"" +
+                "\n" + "+0.3+ROUND((A.EKPPRME * 0.001) / (A.EKPPREHFKT * 0.000001), 2),2)) AS QDMTRPRICE, " +
 
                 "\n" + "nvl(G.VVQTY,0) AS DELQTY,D.INVQTY,D.VRKKOMPL, "+
                 "\n" + "(EKPZUABWE1+EKPZUABWE2+EKPZUABWE3+EKPZUABWE4+EKPZUABWE5)*0.001 AS POSUR,D.COMMISSION,D.VEVERTNA, "+
